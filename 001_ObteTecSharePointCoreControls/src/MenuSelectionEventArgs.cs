@@ -12,8 +12,12 @@ namespace ObteTec.SharePoint.Core.Controls
 
         public MenuSelectionEventArgs(string param)
         {
-            // The value is stored but no member exposes it, so handlers cannot read it back.
             this.param = param;
+        }
+
+        public string Param
+        {
+            get { return param; }
         }
     }
 }

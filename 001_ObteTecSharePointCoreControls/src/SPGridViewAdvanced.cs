@@ -12,8 +12,6 @@ using System.Xml.XPath;
 using System.Data.Linq;
 using System.Runtime.CompilerServices;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Linq;
-using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
 using System.Globalization;
@@ -290,6 +288,27 @@ namespace ObteTec.SharePoint.Core.Controls
 
 
         #region "Overrided event handling"
+
+        /// <summary>
+        /// "ID:&lt;key&gt;" is a selection, "DELETE:&lt;key&gt;" a delete; any other argument goes to SPGridView.
+        /// </summary>
+        protected override void RaisePostBackEvent(string eventArgument)
+        {
+            if (!String.IsNullOrEmpty(eventArgument) && eventArgument.StartsWith("ID:"))
+            {
+                selectedAction = MENUACTION.SELECTION;
+                selectedMenuValue = eventArgument.Split(':')[1];
+                OnMenuSelection(new MenuSelectionEventArgs(selectedMenuValue));
+            }
+            else if (!String.IsNullOrEmpty(eventArgument) && eventArgument.StartsWith("DELETE:"))
+            {
+                selectedAction = MENUACTION.DELETE;
+                selectedMenuValue = eventArgument.Split(':')[1];
+                OnMenuDelete(new MenuSelectionEventArgs(selectedMenuValue));
+            }
+            else
+                base.RaisePostBackEvent(eventArgument);
+        }
 
         /// <summary>
         /// Dispatch the selected menu item event to delegate mehtod MenuSelection

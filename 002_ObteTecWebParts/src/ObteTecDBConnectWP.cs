@@ -13,7 +13,6 @@ using System.Web.UI.WebControls;
 using ObteTec.SharePoint.Core.Controls;
 using ObteTec.WebParts.WPToolParts;
 using System.Data;
-using ObteTec.Web.UI.WebControls;
 
 namespace ObteTec.WebParts
 {
@@ -73,7 +72,7 @@ namespace ObteTec.WebParts
     /// <summary>
     /// Container for the selected menu action of the result grid
     /// </summary>
-    private MENUACTION selectedAction = MENUACTION.NONE;
+    private MENUACTION selectedAction = MENUACTION.UNDEFINED;
 
     /// <summary>    
     /// Container for the selected menu bar id 
@@ -816,11 +815,11 @@ namespace ObteTec.WebParts
     /// </summary>    
     public void RaisePostBackEvent(string eventArgument)
     {
-      selectedAction = MENUACTION.NONE;
+      selectedAction = MENUACTION.UNDEFINED;
 
       //Check if opening a "detail view"
       if (!String.IsNullOrEmpty(eventArgument) && eventArgument.StartsWith("ID:"))        
-        selectedAction = MENUACTION.ID;
+        selectedAction = MENUACTION.SELECTION;
       
       if (!String.IsNullOrEmpty(eventArgument) && eventArgument.StartsWith("DELETE:"))        
       {        

@@ -43,7 +43,7 @@ namespace ObteTec.WebParts.DBConnectWP
             // personalization.
             using (SPLimitedWebPartManager webMgr = SPContext.Current.Web.GetLimitedWebPartManager(openerURL, PersonalizationScope.Shared))
             {
-                foreach (WebPart webPart in webMgr.WebParts)
+                foreach (System.Web.UI.WebControls.WebParts.WebPart webPart in webMgr.WebParts)
                 {
                     // Writes to the first ObteTecDBConnectWP found on the page, matching what
                     // ReadConfigFromPage reads.

@@ -9,7 +9,6 @@ using System.Web.UI.WebControls;
 using System.Data.OleDb;
 using System.Linq;
 using System.Text;
-using Microsoft.SharePoint.Administration;
 
 namespace ObteTec.WebParts.DBConnectWP
 {
