@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using Xunit;
+
+public class SiteTests
+{
+    /// <summary>J11 as a user runs it: connection, then object type and object, through the tool pane.</summary>
+    public static Browser ConfigureSource(string type, string objectName)
+    {
+        var b = new Browser().Get("/");
+        b.Post(new Dictionary<string, string> { [b.Name("ddConnectMode")] = "DBUSER" }, b.Name("ddConnectMode"));
+        b.Post(new Dictionary<string, string>
+        {
+            [b.Name("txtDBServer")] = "127.0.0.1", [b.Name("txtDataBase")] = "obtetec_demo",
+            [b.Name("txtDBUser")] = "demo", [b.Name("txtDBPWd")] = "demo"
+        }, button: "ToolPane$OkButton");
+        b.Post(new Dictionary<string, string> { [b.Name("ddDataSourceType")] = type }, b.Name("ddDataSourceType"));
+        b.Post(new Dictionary<string, string> { [b.Name("ddObjectSourceObject")] = objectName }, button: "ToolPane$OkButton");
+        return b;
+    }
+
+    public const string DialogPage = "/_layouts/ObteTecDBConnectWP/DBViewConfiguration.aspx?IsDlg=1";
+
+    /// <summary>J12: edits one column's row in the column dialog (Edit, change, Save); a lookup is chosen first.</summary>
+    public static void EditColumn(Browser d, string column, Dictionary<string, string> values, string lookupTable = null)
+    {
+        string row = Regex.Match(d.Html, ">" + column + "<input[^>]*name=\"([^\"]*)\\$hdfUniqueID\"").Groups[1].Value;
+        d.Post(eventTarget: row + "$btnEdit");
+        if (lookupTable != null)
+            d.Post(new Dictionary<string, string> { [row + "$ddLookupObjects"] = lookupTable }, row + "$ddLookupObjects");
+        var changes = new Dictionary<string, string>();
+        foreach (var value in values)
+            changes[row + "$" + value.Key] = value.Value;
+        d.Post(changes, row + "$btnEdit");
+    }
+
+    /// <summary>The products table with a category lookup, ID column ProductID and the given menu entries.</summary>
+    public static Browser ConfigureProducts(params string[] menuEntries)
+    {
+        ConfigureSource("TABLE", "Product");
+        var d = new Browser().Get(DialogPage, "/");
+        EditColumn(d, "ProductName", new Dictionary<string, string>
+        {
+            ["txtDisplayName"] = "Product", ["txtPosition"] = "1", ["chkIsVisible"] = "on", ["chkIsSortable"] = "on",
+            ["chkIsDialogVisible"] = "on", ["chkIsRequired"] = "on", ["txtErrorMessage"] = "A name, please",
+            ["txtRegularExpression"] = "[A-Za-z ]+", ["txtTooltip"] = "Product name"
+        });
+        EditColumn(d, "CategoryRef", new Dictionary<string, string>
+        {
+            ["txtDisplayName"] = "Category", ["txtPosition"] = "2", ["chkIsVisible"] = "on", ["chkIsGroupable"] = "on",
+            ["chkIsDialogVisible"] = "on", ["ddLookupKeyField"] = "CategoryID", ["ddLookupValueField"] = "CategoryName", ["ddShowAs"] = "DROPDOWN"
+        }, "Category");
+        EditColumn(d, "Price", new Dictionary<string, string>
+        {
+            ["txtPosition"] = "3", ["chkIsVisible"] = "on", ["chkIsDialogVisible"] = "on", ["txtInputFormat"] = "99.99"
+        });
+        EditColumn(d, "InSale", new Dictionary<string, string> { ["txtPosition"] = "4", ["chkIsDialogVisible"] = "on" });
+        EditColumn(d, "Launched", new Dictionary<string, string> { ["txtPosition"] = "5", ["chkIsDialogVisible"] = "on" });
+        var settings = new Dictionary<string, string> { [d.Name("ddIDColumn")] = "ProductID", [d.Name("txtDialogTitle")] = "Product details" };
+        foreach (string entry in menuEntries)
+            settings[d.Name(entry)] = "on";
+        return d.Post(settings, button: d.Name("OkButton"));
+    }
+
+    [Fact]
+    public void ColumnDialogSavesTheColumnsAndTheGridShowsThem()
+    {
+        var d = ConfigureProducts();
+        Assert.Contains("alert(\"Configuration saved\");window.frameElement.commitPopup();", d.Html);
+        var page = new Browser().Get("/").Html;
+        // J1: visible columns in Position order under their display names, the lookup showing the joined text.
+        Assert.Matches(">Product</a></th><th[^>]*><a[^>]*>Category</a></th><th[^>]*><a[^>]*>Price</a></th>\\s*</tr><tr>\\s*<td>Hammer</td><td>Tools</td><td>9.90</td>", page);
+    }
+
+    [Fact]
+    public void ToolPartListsTheDatabaseObjectsAndStoresTheChoice()
+    {
+        var b = ConfigureSource("TABLE", "Product");
+        Assert.Contains("<option selected=\"selected\" value=\"Product\">Product</option>", b.Html);
+        Assert.Contains("<option value=\"Category\">Category</option>", b.Html);
+        Assert.DoesNotContain(">ProductOverview<", b.Html);
+    }
+}
