@@ -7,6 +7,7 @@ USE obtetec_demo;
 DROP VIEW IF EXISTS ProductOverview;
 DROP TABLE IF EXISTS Product;
 DROP TABLE IF EXISTS Category;
+DROP TABLE IF EXISTS Supplier;
 CREATE TABLE Category (CategoryID INT AUTO_INCREMENT PRIMARY KEY, CategoryName VARCHAR(50) NOT NULL);
 CREATE TABLE Product (
   ProductID INT AUTO_INCREMENT PRIMARY KEY,
@@ -17,6 +18,8 @@ CREATE TABLE Product (
   Price DECIMAL(10,2),
   CategoryRef INT,
   FOREIGN KEY (CategoryRef) REFERENCES Category (CategoryID));
+-- No supplier yet: an empty table.
+CREATE TABLE Supplier (SupplierID INT AUTO_INCREMENT PRIMARY KEY, SupplierName VARCHAR(50) NOT NULL);
 INSERT INTO Category (CategoryName) VALUES ('Tools'), ('Garden'), ('Kitchen'), ('Unused');
 INSERT INTO Product (ProductName, Stock, InSale, Launched, Price, CategoryRef) VALUES
   ('Hammer', 12, 1, '2011-03-01', 9.90, 1), ('Saw', 4, 1, '2011-04-12', 19.50, 1), ('Drill', 7, 0, '2012-01-20', 89.00, 1),

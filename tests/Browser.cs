@@ -10,6 +10,11 @@ public class Browser
 {
     public const string Site = "http://127.0.0.1:8080";
     private readonly HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+
+    public Browser()
+    {
+        client.DefaultRequestHeaders.UserAgent.ParseAdd("Mozilla/5.0 (X11; Linux x86_64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/120.0 Safari/537.36");
+    }
     public string Url { get; private set; }
     public string Html { get; private set; }
 

@@ -57,8 +57,8 @@ public class SiteTests
         EditColumn(d, "InSale", new Dictionary<string, string> { ["txtPosition"] = "4", ["chkIsDialogVisible"] = "on" });
         EditColumn(d, "Launched", new Dictionary<string, string> { ["txtPosition"] = "5", ["chkIsDialogVisible"] = "on" });
         var settings = new Dictionary<string, string> { [d.Name("ddIDColumn")] = "ProductID", [d.Name("txtDialogTitle")] = "Product details" };
-        foreach (string entry in menuEntries)
-            settings[d.Name(entry)] = "on";
+        foreach (string entry in new[] { "chkReadMode", "chkEditMode", "chkNew", "chkDelete" })
+            settings[d.Name(entry)] = System.Array.IndexOf(menuEntries, entry) >= 0 ? "on" : null;
         return d.Post(settings, button: d.Name("OkButton"));
     }
 
@@ -79,5 +79,86 @@ public class SiteTests
         Assert.Contains("<option selected=\"selected\" value=\"Product\">Product</option>", b.Html);
         Assert.Contains("<option value=\"Category\">Category</option>", b.Html);
         Assert.DoesNotContain(">ProductOverview<", b.Html);
+    }
+
+    public const string RecordPage = "/_layouts/ObteTecDBConnectWP/DLGDetailView.aspx?IsDlg=1";
+
+    [Fact]
+    public void RowMenuShowsTheChosenEntriesWithTheRowsId()
+    {
+        ConfigureProducts("chkReadMode", "chkEditMode", "chkDelete");
+        var page = new Browser().Get("/").Html;
+        string hammer = Regex.Match(page, "<td><span class=\"ms-vb\">Hammer</span>.*?</td>").Value;
+        Assert.Contains("OpenEntryReadyOnlyMode(&#39;DBConnectWP&#39;, &#39;1&#39;)", hammer);
+        Assert.Contains("OpenEntryEditMode(&#39;DBConnectWP&#39;, &#39;1&#39;)", hammer);
+        Assert.Contains("DeleteEntry(&#39;DBConnectWP&#39;, &#39;1&#39;)", hammer);
+        Assert.DoesNotContain("CreateEntry", hammer);
+    }
+
+    [Fact]
+    public void ReadOnlyDialogShowsTheRecordDisabled()
+    {
+        ConfigureProducts();
+        var d = new Browser().Get(RecordPage + "&id=2&MODE=READ", "/");
+        Assert.Contains("Product details", d.Html);
+        Assert.Matches("<input[^>]*value=\"Saw\"[^>]*disabled=\"disabled\"|<input[^>]*disabled=\"disabled\"[^>]*value=\"Saw\"", d.Html);
+        // Mono renders a disabled drop-down with its disabled class only.
+        Assert.Matches("<select[^>]*class=\"aspNetDisabled\">\\s*<option selected=\"selected\" value=\"1\">Tools</option>", d.Html);
+        Assert.Matches("<input type=\"submit\"[^>]*OkButton[^>]*disabled", d.Html);
+    }
+
+    [Fact]
+    public void EditDialogUpdatesTheRecordAndReportsARefusal()
+    {
+        ConfigureProducts();
+        var d = new Browser().Get(RecordPage + "&id=5&MODE=EDIT", "/");
+        Assert.Contains("title=\"Product name\"", d.Html);
+        Assert.Contains("devskycstformat=\"99.99\"", d.Html);
+        Assert.Contains("A name, please", d.Html);
+        Assert.Matches("type=\"checkbox\"[^>]*checked", d.Html);
+        Assert.Contains("2010-09-09", d.Html);
+        d.Post(new Dictionary<string, string> { [d.Name("ProductName")] = "Spanner", [d.Name("CategoryRef")] = "2" }, button: d.Name("OkButton"));
+        Assert.Contains("alert(\"Data successfully saved\");window.frameElement.commitPopup();", d.Html);
+        Assert.Contains("<td>Spanner</td><td>Garden</td><td>11.00</td>", new Browser().Get("/").Html);
+
+        d = new Browser().Get(RecordPage + "&id=5&MODE=EDIT", "/");
+        d.Post(new Dictionary<string, string> { [d.Name("Price")] = "cheap" }, button: d.Name("OkButton"));
+        Assert.Contains("alert(\"Error during updating data:\\n Incorrect decimal value: 'cheap'", d.Html);
+    }
+
+    [Fact]
+    public void NewDialogInsertsARecord()
+    {
+        ConfigureProducts("chkNew");
+        var d = new Browser().Get(RecordPage + "&id=1&MODE=NEW", "/");
+        Assert.DoesNotContain("value=\"Hammer\"", d.Html);
+        d.Post(new Dictionary<string, string>
+        {
+            [d.Name("ProductName")] = "Trowel", [d.Name("Price")] = "3.50", [d.Name("CategoryRef")] = "2", [d.Name("Launched$Date")] = "2014-01-02"
+        }, button: d.Name("OkButton"));
+        Assert.Contains("Data successfully saved", d.Html);
+        var b = new Browser().Get("/");
+        b.Post(eventTarget: "DBConnectWP$ObteTecResultGrid", eventArgument: "Page$3");
+        Assert.Contains(">Trowel</span>", b.Html);
+    }
+
+    [Fact]
+    public void DeleteRemovesTheRowAndReportsARefusal()
+    {
+        ConfigureProducts("chkDelete");
+        var b = new Browser().Get("/");
+        Assert.Contains(">Drill</span>", b.Html);
+        b.Post(eventTarget: "DBConnectWP", eventArgument: "DELETE:3");
+        Assert.DoesNotContain(">Drill</span>", b.Html);
+        Assert.Contains(">Pliers</span>", b.Html);
+
+        ConfigureSource("TABLE", "Category");
+        var d = new Browser().Get(DialogPage, "/");
+        EditColumn(d, "CategoryName", new Dictionary<string, string> { ["chkIsVisible"] = "on" });
+        d.Post(new Dictionary<string, string> { [d.Name("ddIDColumn")] = "CategoryID", [d.Name("chkDelete")] = "on" }, button: d.Name("OkButton"));
+        b = new Browser().Get("/");
+        b.Post(eventTarget: "DBConnectWP", eventArgument: "DELETE:1");
+        Assert.Contains("alert(\"Cannot delete entry. Please consider the following message:\\nCannot delete or update a parent row", b.Html);
+        Assert.Contains(">Tools</span>", b.Html);
     }
 }

@@ -825,6 +825,7 @@ namespace ObteTec.WebParts
       {        
         selectedMenuValue = eventArgument.Split(':')[1].ToString();
         DeleteEntry(selectedMenuValue); //Delete action can be tracked internally - because not showing any dialog
+        gvResult.DataBind(); //The grid was bound before the delete; show the rows as they are now
       }
     }
 

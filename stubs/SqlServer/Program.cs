@@ -1,6 +1,6 @@
 // Stand-in for Microsoft SQL Server: listens for TDS (as far as Mono's System.Data.SqlClient speaks it for this project) and
 // hands every statement on to MariaDB through MySqlConnector. One MariaDB session per TDS connection, opened with the
-// login's user, password and database, in sql_mode MSSQL. Nothing is answered from here: every result comes from MariaDB.
+// login's user, password and database, in sql_mode MSSQL, strict as SQL Server is. Nothing is answered from here: every result comes from MariaDB.
 using System.Data;
 using System.Net;
 using System.Net.Sockets;
@@ -129,7 +129,7 @@ class TdsSession(Stream stream, string mariaHost, int mariaPort)
                 AllowUserVariables = true, Pooling = false
             }.ConnectionString);
             await db.OpenAsync();
-            await new MySqlCommand("SET SESSION sql_mode = 'MSSQL'", db).ExecuteNonQueryAsync();
+            await new MySqlCommand("SET SESSION sql_mode = 'MSSQL,STRICT_ALL_TABLES'", db).ExecuteNonQueryAsync();
             database = db.Database;
         }
         catch (MySqlException e)
