@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -47,12 +48,12 @@ public class SiteTests
         });
         EditColumn(d, "CategoryRef", new Dictionary<string, string>
         {
-            ["txtDisplayName"] = "Category", ["txtPosition"] = "2", ["chkIsVisible"] = "on", ["chkIsGroupable"] = "on",
+            ["txtDisplayName"] = "Category", ["txtPosition"] = "2", ["chkIsVisible"] = "on",
             ["chkIsDialogVisible"] = "on", ["ddLookupKeyField"] = "CategoryID", ["ddLookupValueField"] = "CategoryName", ["ddShowAs"] = "DROPDOWN"
         }, "Category");
         EditColumn(d, "Price", new Dictionary<string, string>
         {
-            ["txtPosition"] = "3", ["chkIsVisible"] = "on", ["chkIsDialogVisible"] = "on", ["txtInputFormat"] = "99.99"
+            ["txtPosition"] = "3", ["chkIsVisible"] = "on", ["chkIsGroupable"] = "on", ["chkIsDialogVisible"] = "on", ["txtInputFormat"] = "99.99"
         });
         EditColumn(d, "InSale", new Dictionary<string, string> { ["txtPosition"] = "4", ["chkIsDialogVisible"] = "on" });
         EditColumn(d, "Launched", new Dictionary<string, string> { ["txtPosition"] = "5", ["chkIsDialogVisible"] = "on" });
@@ -160,5 +161,93 @@ public class SiteTests
         b.Post(eventTarget: "DBConnectWP", eventArgument: "DELETE:1");
         Assert.Contains("alert(\"Cannot delete entry. Please consider the following message:\\nCannot delete or update a parent row", b.Html);
         Assert.Contains(">Tools</span>", b.Html);
+    }
+
+    /// <summary>A source with one visible column, configured through the tool pane and the column dialog.</summary>
+    private static Browser ShowOneColumn(string type, string objectName, string column)
+    {
+        ConfigureSource(type, objectName);
+        var d = new Browser().Get(DialogPage, "/");
+        EditColumn(d, column, new Dictionary<string, string> { ["chkIsVisible"] = "on" });
+        d.Post(button: d.Name("OkButton"));
+        return new Browser().Get("/");
+    }
+
+    [Fact]
+    public void GridShowsAViewAProcedureAndTheNoDataText()
+    {
+        Assert.Contains("<td>Garden</td>", ShowOneColumn("VIEW", "ProductOverview", "CategoryName").Html);
+        Assert.Contains("<td>Garden</td>", ShowOneColumn("SP", "ListCategories", "CategoryName").Html);
+        Assert.Contains("No products found.", ShowOneColumn("TABLE", "Supplier", "SupplierName").Html);
+        ConfigureSource("SP", "ProductsInCategory");
+        Assert.Contains(">ProductName<input", new Browser().Get(DialogPage, "/").Html);
+    }
+
+    [Fact]
+    public void PageSizeAndPageLinks()
+    {
+        ConfigureProducts();
+        var b = new Browser().Get("/");
+        Assert.Equal(10, Regex.Matches(b.Html, "<td>[A-Za-z]+</td><td>(Tools|Garden|Kitchen)</td>").Count);
+        b.Post(eventTarget: "DBConnectWP$ObteTecResultGrid", eventArgument: "Page$3");
+        Assert.Contains("<td>Tongs</td>", b.Html);
+        Assert.DoesNotContain("<td>Hammer</td>", b.Html);
+        b.Post(new Dictionary<string, string> { ["DBConnectWP$cboPageCount"] = "25" }, "DBConnectWP$cboPageCount");
+        Assert.InRange(Regex.Matches(b.Html, "<td>[A-Za-z]+</td><td>(Tools|Garden|Kitchen)</td>").Count, 20, 25);
+    }
+
+    [Fact]
+    public void GroupingListSortsByTheChosenColumn()
+    {
+        ConfigureProducts();
+        var b = new Browser().Get("/");
+        Assert.Matches("<option[^>]*value=\"ALLRECORDS\">All</option>\\s*<option value=\"Price\">Price</option>\\s*</select>", b.Html);
+        b.Post(new Dictionary<string, string> { ["DBConnectWP$cboGroupField"] = "Price" }, "DBConnectWP$cboGroupField");
+        Assert.Matches("</tr><tr>\\s*<td>Whisk</td>", b.Html);
+    }
+
+    [Fact]
+    public void HeaderSortMarksTheSortedColumn()
+    {
+        ConfigureProducts();
+        var b = new Browser().Get("/");
+        b.Post(eventTarget: "DBConnectWP$ObteTecResultGrid", eventArgument: "Sort$ProductName");
+        Assert.Matches(">Product</a><img src=\"/_layouts/images/sortup.gif\"[^>]*/></th><th[^>]*><a[^>]*>Category</a></th>", b.Html);
+        Assert.Single(Regex.Matches(b.Html, "sortup.gif").Cast<Match>());
+        Assert.Matches("</tr><tr>\\s*<td>Chisel</td>", b.Html);
+    }
+
+    [Fact]
+    public void WebPartSettingsShowInThePage()
+    {
+        ConfigureProducts();
+        var page = new Browser().Get("/").Html;
+        Assert.Contains("<link href=\"/_layouts/styles/MelraNia/core.css\" rel=\"stylesheet\"", page);
+        Assert.Matches("id=\"DBConnectWP_upSearchPanelProgress\"[^>]*>\\s*<div[^>]*obtetec-wp-progressTemplateContainer-Task[\\s\\S]*Loading products \\.\\.\\.</span>", page);
+        Assert.Contains("<th scope=\"col\">", page);
+    }
+
+    [Fact]
+    public void ToolPartConnectionModesAndWrongPassword()
+    {
+        ConfigureProducts();
+        var b = new Browser().Get("/");
+        b.Post(new Dictionary<string, string> { [b.Name("txtDBPWd")] = "" }, button: "ToolPane$OkButton");
+        Assert.Contains("<td>Hammer</td>", b.Html);
+        b.Post(new Dictionary<string, string> { [b.Name("txtDBPWd")] = "wrong" }, button: "ToolPane$OkButton");
+        // The refused login is swallowed: a grid without values, no error page.
+        Assert.Matches("</th>\\s*</tr><tr>\\s*<td></td><td></td><td></td>\\s*</tr>\\s*</table>", b.Html);
+        Assert.DoesNotContain("Login failed", b.Html);
+        foreach (var mode in new[] { new[] { "CONFIGCON", "ddWCDBConnect", "ObteTecDemo" }, new[] { "APPCONKEY", "ddWCAppKey", "ObteTecDemoKey" } })
+        {
+            b.Post(new Dictionary<string, string> { [b.Name("ddConnectMode")] = mode[0] }, b.Name("ddConnectMode"));
+            b.Post(new Dictionary<string, string> { [b.Name(mode[1])] = mode[2] }, button: "ToolPane$OkButton");
+            b.Post(new Dictionary<string, string> { [b.Name("ddDataSourceType")] = "TABLE" }, b.Name("ddDataSourceType"));
+            b.Post(new Dictionary<string, string> { [b.Name("ddObjectSourceObject")] = "Product" }, button: "ToolPane$OkButton");
+            Assert.Contains("<option selected=\"selected\" value=\"Product\">Product</option>", b.Html);
+        }
+        b.Post(new Dictionary<string, string> { [b.Name("ddDataSourceType")] = "VIEW" }, b.Name("ddDataSourceType"));
+        Assert.Contains("<option value=\"ProductOverview\">ProductOverview</option>", b.Html);
+        Assert.DoesNotContain("value=\"Product\">", b.Html);
     }
 }

@@ -237,6 +237,13 @@ class TdsSession(Stream stream, string mariaHost, int mariaPort)
             new Column("TYPE_NAME", typeof(string), 0)
         };
         var rows = new List<object[]>();
+        // Like SQL Server, an existing procedure always lists its return value first.
+        using (var exists = new MySqlCommand("SELECT COUNT(*) FROM information_schema.ROUTINES WHERE ROUTINE_SCHEMA = DATABASE() AND ROUTINE_NAME = @name", db))
+        {
+            exists.Parameters.AddWithValue("@name", procedure.Trim('[', ']'));
+            if (Convert.ToInt64(await exists.ExecuteScalarAsync()) > 0)
+                rows.Add(new object[] { "@RETURN_VALUE", (short)4, (short)3, null, (short)10, (short)0, "int" });
+        }
         using (var cmd = new MySqlCommand("SELECT PARAMETER_NAME, PARAMETER_MODE, DATA_TYPE, CHARACTER_MAXIMUM_LENGTH, NUMERIC_PRECISION, " +
             "NUMERIC_SCALE FROM information_schema.PARAMETERS WHERE SPECIFIC_SCHEMA = DATABASE() AND SPECIFIC_NAME = @name " +
             "AND ORDINAL_POSITION > 0 ORDER BY ORDINAL_POSITION", db))
