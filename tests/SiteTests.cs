@@ -115,6 +115,10 @@ public class SiteTests
         var d = new Browser().Get(RecordPage + "&id=5&MODE=EDIT", "/");
         Assert.Contains("title=\"Product name\"", d.Html);
         Assert.Contains("devskycstformat=\"99.99\"", d.Html);
+        string scripts = string.Concat(Regex.Matches(d.Html, "src=\"(/WebResource.axd[^\"]*)\"").Cast<Match>()
+            .Select(m => new Browser().Get(System.Net.WebUtility.HtmlDecode(m.Groups[1].Value)).Html));
+        Assert.Contains("jQuery JavaScript Library", scripts);
+        Assert.Contains("mask: function", scripts);
         Assert.Contains("A name, please", d.Html);
         Assert.Matches("type=\"checkbox\"[^>]*checked", d.Html);
         Assert.Contains("2010-09-09", d.Html);

@@ -377,8 +377,8 @@ namespace ObteTec.WebParts.DBConnectWP
             base.OnInit(e);
 
             ClientScriptManager csm = Page.ClientScript;
-            csm.RegisterClientScriptResource(GetType(), "ObteTec.WebParts.JavaScript.jquery-1.7.1.min.js");
-            csm.RegisterClientScriptResource(GetType(), "ObteTec.WebParts.JavaScript.jquery.maskedinput-1.3.js");            
+            csm.RegisterClientScriptResource(typeof(DLGDetailView), "ObteTec.WebParts.JavaScript.jquery-1.7.1.min.js");
+            csm.RegisterClientScriptResource(typeof(DLGDetailView), "ObteTec.WebParts.JavaScript.jquery.maskedinput-1.3.js");            
         }
 
         protected override void CreateChildControls()
