@@ -25,7 +25,6 @@ while (true)
 class TdsSession(Stream stream, string mariaHost, int mariaPort)
 {
     const byte Reply = 0x04;
-    static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
     MySqlConnection db;
     string database = "";
 
@@ -140,7 +139,7 @@ class TdsSession(Stream stream, string mariaHost, int mariaPort)
         }
         var envDb = new Tokens().Byte(1).BVarChar(database).BVarChar("master").ToArray();
         t.Byte(0xE3).UShort(envDb.Length).Bytes(envDb);
-        t.Byte(0xE3).UShort(8).Byte(7).Byte(5).Bytes(Collation).Byte(0);
+        t.Byte(0xE3).UShort(8).Byte(7).Byte(5).Bytes(Tokens.Collation).Byte(0);
         var progName = "Microsoft SQL Server";
         t.Byte(0xAD).UShort(1 + 4 + 1 + progName.Length * 2 + 4).Byte(1).Bytes(new byte[] { 0x72, 0x09, 0x00, 0x02 })
             .BVarChar(progName).Bytes(new byte[] { 9, 0, 0x05, 0x77 });
@@ -294,6 +293,10 @@ class Reader(byte[] d, int position)
         return data.ToArray();
     }
 
+    /// <summary>SQL Server's datetime: days since 1900-01-01, then 1/300 seconds.</summary>
+    static DateTime DateTime8(byte[] v) =>
+        new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(v)).AddTicks(BitConverter.ToUInt32(v, 4) * 100000L / 3);
+
     public object TypedValue()
     {
         byte type = Byte();
@@ -312,7 +315,7 @@ class Reader(byte[] d, int position)
                     0x6D => len == 4 ? BitConverter.ToSingle(v) : BitConverter.ToDouble(v),
                     0x6F => len == 4
                         ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(v)).AddMinutes(BitConverter.ToUInt16(v, 2))
-                        : new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(v)).AddTicks(BitConverter.ToUInt32(v, 4) * 100000L / 3),
+                        : DateTime8(v),
                     0x6E => len == 4 ? BitConverter.ToInt32(v) / 10000m : (((long)BitConverter.ToInt32(v) << 32) | BitConverter.ToUInt32(v, 4)) / 10000m,
                     _ => new Guid(v)
                 };
@@ -361,7 +364,7 @@ class Reader(byte[] d, int position)
                 {
                     0x30 => v[0], 0x34 => BitConverter.ToInt16(v), 0x38 => BitConverter.ToInt32(v), 0x7F => BitConverter.ToInt64(v),
                     0x32 => v[0] != 0, 0x3B => BitConverter.ToSingle(v), 0x3E => BitConverter.ToDouble(v),
-                    0x3D => new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(v)).AddTicks(BitConverter.ToUInt32(v, 4) * 100000L / 3),
+                    0x3D => DateTime8(v),
                     0xE7 or 0xEF => Encoding.Unicode.GetString(v), 0xA7 or 0xAF => Encoding.Latin1.GetString(v),
                     0x6A or 0x6C => (v[0] == 1 ? 1 : -1) * (decimal)new BigInteger(v[1..], isUnsigned: true) / (decimal)BigInteger.Pow(10, props_[1]),
                     0x24 => new Guid(v),
@@ -377,7 +380,7 @@ class Reader(byte[] d, int position)
 /// <summary>Builds a TDS token stream.</summary>
 class Tokens
 {
-    static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+    public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
     readonly MemoryStream s = new();
     public byte[] ToArray() => s.ToArray();
     public Tokens Byte(byte b) { s.WriteByte(b); return this; }
