@@ -48,7 +48,7 @@ public class SiteTests
         });
         EditColumn(d, "CategoryRef", new Dictionary<string, string>
         {
-            ["txtDisplayName"] = "Category", ["txtPosition"] = "2", ["chkIsVisible"] = "on",
+            ["txtDisplayName"] = "Category", ["txtPosition"] = "2", ["chkIsVisible"] = "on", ["chkIsGroupable"] = "on",
             ["chkIsDialogVisible"] = "on", ["ddLookupKeyField"] = "CategoryID", ["ddLookupValueField"] = "CategoryName", ["ddShowAs"] = "DROPDOWN"
         }, "Category");
         EditColumn(d, "Price", new Dictionary<string, string>
@@ -205,9 +205,13 @@ public class SiteTests
     {
         ConfigureProducts();
         var b = new Browser().Get("/");
-        Assert.Matches("<option[^>]*value=\"ALLRECORDS\">All</option>\\s*<option value=\"Price\">Price</option>\\s*</select>", b.Html);
+        Assert.Matches("<option[^>]*value=\"ALLRECORDS\">All</option>\\s*<option value=\"(\\w+)\">Category</option>\\s*<option value=\"Price\">Price</option>\\s*</select>", b.Html);
         b.Post(new Dictionary<string, string> { ["DBConnectWP$cboGroupField"] = "Price" }, "DBConnectWP$cboGroupField");
         Assert.Matches("</tr><tr>\\s*<td>Whisk</td>", b.Html);
+        // A lookup column groups by the text it shows: Garden < Kitchen < Tools.
+        string category = Regex.Match(b.Html, "<option[^>]*value=\"(\\w+)\">Category</option>").Groups[1].Value;
+        b.Post(new Dictionary<string, string> { ["DBConnectWP$cboGroupField"] = category }, "DBConnectWP$cboGroupField");
+        Assert.Matches("</tr><tr>\\s*<td>\\w+</td><td>Garden</td>", b.Html);
     }
 
     [Fact]

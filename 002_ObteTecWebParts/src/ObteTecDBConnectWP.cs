@@ -659,7 +659,7 @@ namespace ObteTec.WebParts
 
           //Identify grouping columns and add them groupable combobox and internal page grouping
           if (column.IsGroupable)
-            cboGroupField.Items.Add(new ListItem(string.IsNullOrEmpty(column.DisplayName) ? column.Name : column.DisplayName, column.Name));
+            cboGroupField.Items.Add(new ListItem(string.IsNullOrEmpty(column.DisplayName) ? column.Name : column.DisplayName, column.IsLookupColumn ? column.Lookup.DisplayField : column.Name));
 
           //Add filtering
           if (column.IsFilterable)
