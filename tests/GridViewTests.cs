@@ -76,5 +76,16 @@ public class GridViewTests
         sorted.DataBind();
         Assert.Empty(Images(sorted.HeaderRow.Cells[0]));
         Assert.Equal(new[] { sorted.SortDirectionImageUrl }, Images(sorted.HeaderRow.Cells[1]));
+
+        // Grouping puts one cell before the columns' header cells, as SharePoint's grid does.
+        var grouped = BoundGrid();
+        grouped.RowCreated += (s, e) => e.Row.Cells.AddAt(0, new TableCell());
+        grouped.AllowGrouping = true;
+        grouped.AllowFiltering = true;
+        grouped.FilterDataFields = ",";
+        grouped.Sort("City", SortDirection.Ascending);
+        grouped.DataBind();
+        Assert.Empty(Images(grouped.HeaderRow.Cells[1]));
+        Assert.Equal(new[] { grouped.SortDirectionImageUrl }, Images(grouped.HeaderRow.Cells[2]));
     }
 }

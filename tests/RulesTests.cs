@@ -20,17 +20,22 @@ public class RulesTests
             Column("Secret", false),
             Column("CategoryID", true, lookup: new Lookupefinition { DBObjectName = "Category", KeyField = "CatID", DisplayField = "CatName" }),
             Column("Colour", true, lookup: new Lookupefinition { DBObjectName = "Colours", KeyField = "ColourID" }),
+            Column("Unit Price", true),
+            Column("ParentID", true, lookup: new Lookupefinition { DBObjectName = "Category", KeyField = "CatID", DisplayField = "CatName" }),
         };
 
+        // Names stay inside brackets; each join has its own alias, so one table can be joined twice.
         Assert.Equal(
-            "SELECT ProductID,Name,CatName,Colour FROM [Product] LEFT OUTER JOIN [Category] ON [Product].[CategoryID] = [Category].[CatID]",
+            "SELECT [Product].[ProductID],[Product].[Name],[LOOKUP1].[CatName],[Product].[Colour],[Product].[Unit Price],[LOOKUP2].[CatName] FROM [Product]" +
+            " LEFT OUTER JOIN [Category] [LOOKUP1] ON [Product].[CategoryID] = [LOOKUP1].[CatID]" +
+            " LEFT OUTER JOIN [Category] [LOOKUP2] ON [Product].[ParentID] = [LOOKUP2].[CatID]",
             DBTools.FullSelectStatement(columns, "Product"));
     }
 
     [Fact]
     public void FullSelectStatementKeepsBracketedNamesInside()
     {
-        Assert.Equal("SELECT a FROM [x]]y]", DBTools.FullSelectStatement(new List<CustomDataColumn> { Column("a", true) }, "x]y"));
+        Assert.Equal("SELECT [x]]y].[a]]b] FROM [x]]y]", DBTools.FullSelectStatement(new List<CustomDataColumn> { Column("a]b", true) }, "x]y"));
     }
 
     [Theory]

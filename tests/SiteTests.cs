@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -68,9 +71,38 @@ public class SiteTests
     {
         var d = ConfigureProducts();
         Assert.Contains("alert(\"Configuration saved\");window.frameElement.commitPopup();", d.Html);
+        Assert.DoesNotContain("Password=", ViewState(d));
         var page = new Browser().Get("/").Html;
         // J1: visible columns in Position order under their display names, the lookup showing the joined text.
         Assert.Matches(">Product</a></th><th[^>]*><a[^>]*>Category</a></th><th[^>]*><a[^>]*>Price</a></th>\\s*</tr><tr>\\s*<td>Hammer</td><td>Tools</td><td>9.90</td>", page);
+
+        // A procedure's columns are read without running it; OK saves even when they cannot be read.
+        Sql("CREATE TABLE IF NOT EXISTS CallLog (CallID INT AUTO_INCREMENT PRIMARY KEY)");
+        Sql("DROP PROCEDURE IF EXISTS LogCall");
+        Sql("CREATE PROCEDURE LogCall() BEGIN INSERT INTO CallLog () VALUES (); SELECT COUNT(*) AS Calls FROM CallLog; END");
+        ConfigureSource("SP", "LogCall");
+        Sql("DELETE FROM CallLog");
+        Assert.Contains(">Calls<input", new Browser().Get(DialogPage, "/").Html);
+        Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM CallLog")));
+        Sql("DROP PROCEDURE LogCall");
+        d = new Browser().Get(DialogPage, "/");
+        Assert.Contains("Configuration saved", d.Post(button: d.Name("OkButton")).Html);
+    }
+
+    /// <summary>Runs a statement on the demo database.</summary>
+    private static object Sql(string text)
+    {
+        using (var connection = new SqlConnection("Data Source=127.0.0.1;Initial Catalog=obtetec_demo;User ID=demo;Password=demo"))
+        {
+            connection.Open();
+            return new SqlCommand(text, connection).ExecuteScalar();
+        }
+    }
+
+    /// <summary>The page's view state as the browser gets it.</summary>
+    private static string ViewState(Browser b)
+    {
+        return Encoding.UTF8.GetString(Convert.FromBase64String(b.Fields()["__VIEWSTATE"]));
     }
 
     [Fact]
@@ -106,6 +138,19 @@ public class SiteTests
         // Mono renders a disabled drop-down with its disabled class only.
         Assert.Matches("<select[^>]*class=\"aspNetDisabled\">\\s*<option selected=\"selected\" value=\"1\">Tools</option>", d.Html);
         Assert.Matches("<input type=\"submit\"[^>]*OkButton[^>]*disabled", d.Html);
+
+        // From a procedure: the record with the id, its lookup filled from a table.
+        ConfigureSource("SP", "ListCategories");
+        var c = new Browser().Get(DialogPage, "/");
+        EditColumn(c, "CategoryName", new Dictionary<string, string> { ["chkIsVisible"] = "on", ["chkIsDialogVisible"] = "on" });
+        EditColumn(c, "CategoryID", new Dictionary<string, string>
+        {
+            ["chkIsDialogVisible"] = "on", ["ddLookupKeyField"] = "CategoryID", ["ddLookupValueField"] = "CategoryName", ["ddShowAs"] = "DROPDOWN"
+        }, "Category");
+        c.Post(new Dictionary<string, string> { [c.Name("ddIDColumn")] = "CategoryID" }, button: c.Name("OkButton"));
+        d = new Browser().Get(RecordPage + "&id=2&MODE=READ", "/");
+        Assert.Matches("<input[^>]*value=\"Garden\"", d.Html);
+        Assert.Contains("<option selected=\"selected\" value=\"2\">Garden</option>", d.Html);
     }
 
     [Fact]
@@ -122,13 +167,15 @@ public class SiteTests
         Assert.Contains("A name, please", d.Html);
         Assert.Matches("type=\"checkbox\"[^>]*checked", d.Html);
         Assert.Contains("2010-09-09", d.Html);
-        d.Post(new Dictionary<string, string> { [d.Name("ProductName")] = "Spanner", [d.Name("CategoryRef")] = "2" }, button: d.Name("OkButton"));
+        Assert.DoesNotContain("Password=", ViewState(d));
+        d.Post(new Dictionary<string, string> { [d.Name("ProductName")] = "Spanner", [d.Name("CategoryRef")] = "2", [d.Name("Price")] = "123456.78" }, button: d.Name("OkButton"));
         Assert.Contains("alert(\"Data successfully saved\");window.frameElement.commitPopup();", d.Html);
-        Assert.Contains("<td>Spanner</td><td>Garden</td><td>11.00</td>", new Browser().Get("/").Html);
+        Assert.Contains("<td>Spanner</td><td>Garden</td><td>123456.78</td>", new Browser().Get("/").Html);
 
         d = new Browser().Get(RecordPage + "&id=5&MODE=EDIT", "/");
-        d.Post(new Dictionary<string, string> { [d.Name("Price")] = "cheap" }, button: d.Name("OkButton"));
-        Assert.Contains("alert(\"Error during updating data:\\n Incorrect decimal value: 'cheap'", d.Html);
+        Assert.Contains("value=\"123456.78\"", d.Html);
+        d.Post(new Dictionary<string, string> { [d.Name("Price")] = "<10>" }, button: d.Name("OkButton"));
+        Assert.Contains("alert(\"Error during updating data:\\n Incorrect decimal value: '\\u003C10\\u003E'", d.Html);
     }
 
     [Fact]
@@ -150,8 +197,13 @@ public class SiteTests
     [Fact]
     public void DeleteRemovesTheRowAndReportsARefusal()
     {
-        ConfigureProducts("chkDelete");
+        ConfigureProducts();
         var b = new Browser().Get("/");
+        b.Post(eventTarget: "DBConnectWP", eventArgument: "DELETE:3");
+        Assert.Contains("<td>Drill</td>", b.Html);
+
+        ConfigureProducts("chkDelete");
+        b = new Browser().Get("/");
         Assert.Contains(">Drill</span>", b.Html);
         b.Post(eventTarget: "DBConnectWP", eventArgument: "DELETE:3");
         Assert.DoesNotContain(">Drill</span>", b.Html);

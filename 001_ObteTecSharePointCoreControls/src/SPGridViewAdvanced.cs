@@ -174,9 +174,10 @@ namespace ObteTec.SharePoint.Core.Controls
                     placeholder.Controls.Add((Control)control);
                     
                     // Clearing the cell drops the existing filter menu, leaving the header text
-                    // followed by the filter image.
-                    e.Row.Cells[index].Controls.Clear();
-                    e.Row.Cells[index].Controls.Add((Control)placeholder);
+                    // followed by the filter image. Cells before the columns' own (grouping puts
+                    // one there) are skipped.
+                    e.Row.Cells[index + e.Row.Cells.Count - this.Columns.Count].Controls.Clear();
+                    e.Row.Cells[index + e.Row.Cells.Count - this.Columns.Count].Controls.Add((Control)placeholder);
                 }
             }
         }
@@ -223,12 +224,14 @@ namespace ObteTec.SharePoint.Core.Controls
                 List<string> list = new List<string>((IEnumerable<string>) base.FilterDataFields.Split(new char[]{','}));
                 if (base.AllowGrouping)
                     list.Insert(0, string.Empty);
+                // Header cells before the columns' own (grouping puts one there) belong to no column.
+                int leadingCells = this.HeaderRow.Cells.Count - this.Columns.Count;
 
                 for (int index = 0; index < this.HeaderRow.Cells.Count; ++index)
                 {
                     DataControlFieldHeaderCell c = this.HeaderRow.Cells[index] as DataControlFieldHeaderCell;
 
-                    if (c != null)
+                    if (c != null && index >= leadingCells)
                     {
                         Image imageContainer = (Image)null;
                         // Ends holding the sort image if one is found; otherwise it holds the last
@@ -250,9 +253,7 @@ namespace ObteTec.SharePoint.Core.Controls
                                 if (control is Menu)
                                 {
                                     Menu menu = control as Menu;
-                                    // Indexes Columns by header cell position, so this assumes one
-                                    // header cell per column.
-                                    if (this.SortExpression.Equals(this.Columns[index].SortExpression, StringComparison.InvariantCultureIgnoreCase))
+                                    if (this.SortExpression.Equals(this.Columns[index - leadingCells].SortExpression, StringComparison.InvariantCultureIgnoreCase))
                                     {
                                         menu.RightImageUrl = base.SortDirectionImageUrl;
                                         menu.ImageTextSpacing = new Unit("2px", CultureInfo.InvariantCulture);
@@ -265,7 +266,7 @@ namespace ObteTec.SharePoint.Core.Controls
                                 }
                             }
                         }
-                        else if (this.SortExpression.Equals(this.Columns[index].SortExpression, StringComparison.InvariantCultureIgnoreCase))
+                        else if (this.SortExpression.Equals(this.Columns[index - leadingCells].SortExpression, StringComparison.InvariantCultureIgnoreCase))
                         {
                             if (imageContainer == null)
                             {

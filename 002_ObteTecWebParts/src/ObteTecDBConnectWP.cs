@@ -664,7 +664,7 @@ namespace ObteTec.WebParts
           //Add filtering
           if (column.IsFilterable)
           {
-            filterFields += (filterFields.EndsWith(",") ? string.Empty : ",") + (column.IsLookupColumn ? column.Lookup.DisplayField : column.Name);
+            filterFields += (column.IsLookupColumn ? column.Lookup.DisplayField : column.Name) + ",";
           }
           else
             filterFields += ","; //Needed for correct initialization
@@ -821,7 +821,7 @@ namespace ObteTec.WebParts
       if (!String.IsNullOrEmpty(eventArgument) && eventArgument.StartsWith("ID:"))        
         selectedAction = MENUACTION.SELECTION;
       
-      if (!String.IsNullOrEmpty(eventArgument) && eventArgument.StartsWith("DELETE:"))        
+      if (!String.IsNullOrEmpty(eventArgument) && eventArgument.StartsWith("DELETE:") && ShowDeleteLink)
       {        
         selectedMenuValue = eventArgument.Split(':')[1].ToString();
         DeleteEntry(selectedMenuValue); //Delete action can be tracked internally - because not showing any dialog
@@ -841,7 +841,7 @@ namespace ObteTec.WebParts
         //Init command text and append parameter
         SqlCommand cmd = new SqlCommand();
         //Delete formular = DELETE FROM {TABLE} Where {UNIQUEID} = {PARAMETER}
-        cmd.CommandText = string.Format("DELETE FROM {0} Where {1} = @uniqueValue", DataSource, uniqueColumn.Name);
+        cmd.CommandText = string.Format("DELETE FROM [{0}] Where [{1}] = @uniqueValue", DBConnectWP.DBTools.QuoteName(DataSource), DBConnectWP.DBTools.QuoteName(uniqueColumn.Name));
         cmd.Parameters.AddWithValue("@uniqueValue", (object)selectedMenuValue ?? DBNull.Value);
        
         SqlConnection con = new SqlConnection(ConnectString);

@@ -58,7 +58,8 @@ namespace ObteTec.WebParts
                         break;
                     default:
                         int i = (int)c;
-                        if (i < 32 || i > 127)
+                        // Angle brackets too, so that no "</script>" in a message ends the script block.
+                        if (i < 32 || i > 127 || c == '<' || c == '>')
                         {
                             sb.AppendFormat("\\u{0:X04}", i);
                         }

@@ -27,6 +27,10 @@ class TdsSession(Stream stream, string mariaHost, int mariaPort)
     const byte Reply = 0x04;
     MySqlConnection db;
     string database = "";
+    /// <summary>SQL Server's SET FMTONLY ON: statements give their columns, no rows, and change nothing.</summary>
+    bool formatOnly;
+    static readonly Regex LeadingOption = new(@"^\s*SET\s+(FMTONLY|NO_BROWSETABLE)\s+(ON|OFF)\s*;", RegexOptions.IgnoreCase);
+    static readonly Regex TrailingOption = new(@";?\s*SET\s+(FMTONLY|NO_BROWSETABLE)\s+(ON|OFF)\s*;?\s*$", RegexOptions.IgnoreCase);
 
     public async Task Run()
     {
@@ -153,8 +157,22 @@ class TdsSession(Stream stream, string mariaHost, int mariaPort)
         int start = SkipAllHeaders(d);
         string sql = Encoding.Unicode.GetString(d, start, d.Length - start);
         var t = new Tokens();
-        await Execute(t, sql, new List<MySqlParameter>(), false);
+        // MariaDB has no such session options: those before the statement apply to it, those after it to what follows.
+        var after = new List<Match>();
+        for (Match m; (m = LeadingOption.Match(sql)).Success; sql = sql[m.Length..]) SetOption(m);
+        for (Match m; sql.Trim().Length > 0 && (m = TrailingOption.Match(sql)).Success; sql = sql[..m.Index]) after.Insert(0, m);
+        if (sql.Trim().Length > 0)
+            await Execute(t, sql, new List<MySqlParameter>(), false);
+        else
+            t.Done(0xFD, 0, 0);
+        after.ForEach(SetOption);
         Send(t);
+    }
+
+    void SetOption(Match option)
+    {
+        if (option.Groups[1].Value.Equals("FMTONLY", StringComparison.OrdinalIgnoreCase))
+            formatOnly = option.Groups[2].Value.Equals("ON", StringComparison.OrdinalIgnoreCase);
     }
 
     async Task Rpc(byte[] d)
@@ -194,7 +212,9 @@ class TdsSession(Stream stream, string mariaHost, int mariaPort)
         byte done = inProc ? (byte)0xFF : (byte)0xFD;
         try
         {
-            using var cmd = new MySqlCommand(Translate(sql), db);
+            // Under FMTONLY the statement runs in a transaction that is rolled back, and its rows are not sent.
+            using var formatOnlyTransaction = formatOnly ? await db.BeginTransactionAsync() : null;
+            using var cmd = new MySqlCommand(Translate(sql), db, formatOnlyTransaction);
             cmd.Parameters.AddRange(parameters.ToArray());
             using var reader = await cmd.ExecuteReaderAsync();
             bool anyResult = false;
@@ -207,7 +227,7 @@ class TdsSession(Stream stream, string mariaHost, int mariaPort)
                 var columns = schema.Select(c => new Column(c.ColumnName,
                     c.DataTypeName == "BIT" && c.ColumnSize == 1 ? typeof(bool) : c.DataType, (byte)(c.NumericScale ?? 0))).ToArray();
                 var rows = new List<object[]>();
-                while (await reader.ReadAsync())
+                while (!formatOnly && await reader.ReadAsync())
                 {
                     var values = new object[reader.FieldCount];
                     for (int i = 0; i < values.Length; i++)

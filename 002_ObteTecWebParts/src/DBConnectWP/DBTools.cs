@@ -21,17 +21,20 @@ namespace ObteTec.WebParts.DBConnectWP
             StringBuilder sb = new StringBuilder("SELECT [SELECTFIELDLIST] FROM ");
             sb.AppendFormat("[{0}]", QuoteName(tableName));
             StringBuilder sbSelectColumns=new StringBuilder();
+            int lookupIndex = 0;
             foreach (CustomDataColumn cdc in columns.Where(col => col.IsVisible||col.IsUniqueColumn))
             {
                 if (cdc.IsLookupColumn)
                 {
-                    sbSelectColumns.AppendFormat(",{0}", cdc.Lookup.DisplayField);
+                    // Each join gets its own alias, so one lookup table can be joined for several columns.
+                    string alias = "LOOKUP" + (++lookupIndex);
+                    sbSelectColumns.AppendFormat(",[{0}].[{1}]", alias, QuoteName(cdc.Lookup.DisplayField));
                     // LEFT OUTER JOIN keeps rows whose key has no match in the lookup table; their
                     // display value comes back as NULL.
-                    sb.AppendFormat(" LEFT OUTER JOIN [{0}] ON [{2}].[{3}] = [{0}].[{1}]", QuoteName(cdc.Lookup.DBObjectName), QuoteName(cdc.Lookup.KeyField), QuoteName(tableName), QuoteName(cdc.Name));
+                    sb.AppendFormat(" LEFT OUTER JOIN [{0}] [{4}] ON [{2}].[{3}] = [{4}].[{1}]", QuoteName(cdc.Lookup.DBObjectName), QuoteName(cdc.Lookup.KeyField), QuoteName(tableName), QuoteName(cdc.Name), alias);
                 }
                 else
-                    sbSelectColumns.AppendFormat(",{0}", cdc.Name);
+                    sbSelectColumns.AppendFormat(",[{0}].[{1}]", QuoteName(tableName), QuoteName(cdc.Name));
             }
             // Substring(1) drops the leading comma of the first column; if no column is visible or
             // unique, the list is empty and Substring(1) throws.
@@ -39,7 +42,7 @@ namespace ObteTec.WebParts.DBConnectWP
             return sqlString;
         }
 
-        private static string QuoteName(string name)
+        public static string QuoteName(string name)
         {
             // Doubling "]" keeps a name inside its brackets, e.g. a]b becomes [a]]b].
             return name == null ? null : name.Replace("]", "]]");

@@ -15,18 +15,23 @@ namespace ObteTec.WebParts.DBConnectWP
         string objectTypeSource = string.Empty;
         List<ListItem> dbLookupObjects = null;
 
+        private string customerConnectionString = null;
+
         private string CustomerConnectionString
         {
             get
             {
-                if (ViewState["CustomerConnectionString"] == null)
-                    return string.Empty;
-                else
-                    return ViewState["CustomerConnectionString"].ToString();
+                // Not kept in the view state, which the browser can read: a postback reads it again from the opener page.
+                if (customerConnectionString == null)
+                {
+                    Configuration config = new Configuration(Guid.Empty, OpenerURL);
+                    customerConnectionString = (config.ReadConfigFromPage() ? config.DBConnectString : null) ?? string.Empty;
+                }
+                return customerConnectionString;
             }
             set
             {
-                ViewState["CustomerConnectionString"] = value;
+                customerConnectionString = value;
             }
         }
 
@@ -50,9 +55,8 @@ namespace ObteTec.WebParts.DBConnectWP
             if (!IsPostBack)
             {
                 // The referring page is the page that holds the data viewer; the configuration is
-                // read from it and later saved back to it. A request without a referrer has a null
-                // UrlReferrer.
-                OpenerURL = Request.UrlReferrer.AbsoluteUri;
+                // read from it and later saved back to it. A request without a referrer has none.
+                OpenerURL = Request.UrlReferrer != null ? Request.UrlReferrer.AbsoluteUri : string.Empty;
                 ReadConfigFromPage();
             }
 
@@ -161,7 +165,7 @@ namespace ObteTec.WebParts.DBConnectWP
 
                 if (cmd.Parameters != null && cmd.Parameters.Count > 0)
                 {
-                    // Every input parameter gets -1 so the procedure can run and return its result
+                    // Every input parameter gets -1 so the procedure can be called for its result
                     // columns; columns are read only from the first result set.
                     foreach (SqlParameter parameter in cmd.Parameters)
                         if (parameter.Direction == ParameterDirection.Input || parameter.Direction == ParameterDirection.InputOutput)
@@ -171,7 +175,8 @@ namespace ObteTec.WebParts.DBConnectWP
                 table = new DataTable();
                 using (SqlDataAdapter da = new SqlDataAdapter(cmd))
                 {
-                    da.Fill(table);
+                    // Only the columns are asked for (SET FMTONLY ON), so the procedure changes no data.
+                    da.FillSchema(table, SchemaType.Source);
                 }
             }
             catch (Exception)
@@ -313,13 +318,13 @@ namespace ObteTec.WebParts.DBConnectWP
                     }
                 }
 
-                // Assigning a SelectedValue that is not in the list throws, so this block relies
-                // on the lists filled above still holding the stored names.
+                // A stored name that is no longer in its list selects nothing (assigning it as
+                // SelectedValue would throw).
                 if (dataColumn.Lookup != null)
                 {
-                    ddLookupKeyField.SelectedValue = dataColumn.Lookup.KeyField;
-                    ddLookupValueField.SelectedValue = dataColumn.Lookup.DisplayField;
-                    ddLookupObjects.SelectedValue = dataColumn.Lookup.DBObjectName;
+                    ddLookupKeyField.SelectedIndex = ddLookupKeyField.Items.IndexOf(ddLookupKeyField.Items.FindByValue(dataColumn.Lookup.KeyField));
+                    ddLookupValueField.SelectedIndex = ddLookupValueField.Items.IndexOf(ddLookupValueField.Items.FindByValue(dataColumn.Lookup.DisplayField));
+                    ddLookupObjects.SelectedIndex = ddLookupObjects.Items.IndexOf(ddLookupObjects.Items.FindByValue(dataColumn.Lookup.DBObjectName));
                     chkMultipleValues.Checked = dataColumn.Lookup.IsMultipleValues;
                     chkAddEmptyEntry.Checked = dataColumn.Lookup.AddEmptyEntry;
                     ddShowAs.SelectedValue = dataColumn.Lookup.ShowListAs;
@@ -572,8 +577,8 @@ namespace ObteTec.WebParts.DBConnectWP
             config.DialogTitle = txtDialogTitle.Text;
             
             // Every column is reset first so that at most one column carries IsUniqueColumn, even
-            // when the ID column is changed or cleared.
-            foreach (CustomDataColumn dataColumn in DataColumns)
+            // when the ID column is changed or cleared. Without columns only the settings are saved.
+            foreach (CustomDataColumn dataColumn in DataColumns ?? new List<CustomDataColumn>())
                 dataColumn.IsUniqueColumn = false;
 
             // An empty selection leaves no unique column at all.

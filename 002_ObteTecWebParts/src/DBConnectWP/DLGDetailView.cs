@@ -23,7 +23,7 @@ namespace ObteTec.WebParts.DBConnectWP
         {
             if (!IsPostBack)
             {
-                OpenerURL = this.Request.UrlReferrer.AbsoluteUri;
+                OpenerURL = this.Request.UrlReferrer != null ? this.Request.UrlReferrer.AbsoluteUri : String.Empty;
                 UniqueDataIdentifier = Request.QueryString["id"];
 
                 if (Request.QueryString["MODE"] != null)
@@ -44,6 +44,9 @@ namespace ObteTec.WebParts.DBConnectWP
 
         private void OkButton_Click(object sender, EventArgs e)
         {
+            if (!Page.IsValid)
+                return;
+
             string error = SaveData();
             
             if (String.IsNullOrEmpty(error))
@@ -91,7 +94,7 @@ namespace ObteTec.WebParts.DBConnectWP
         {
             SqlCommand cmd = new SqlCommand();            
             SqlParameter para = null;
-            string sql = String.Format("UPDATE {0} SET [FIELDLIST] Where {1} = @UniqueDataIdentifier", DBObjectName, dc.Name);
+            string sql = String.Format("UPDATE [{0}] SET [FIELDLIST] Where [{1}] = @UniqueDataIdentifier", DBTools.QuoteName(DBObjectName), DBTools.QuoteName(dc.Name));
             cmd.Parameters.AddWithValue("@UniqueDataIdentifier", (object)UniqueDataIdentifier ?? DBNull.Value);
             StringBuilder sb = new StringBuilder();
 
@@ -104,7 +107,7 @@ namespace ObteTec.WebParts.DBConnectWP
                     if (ctl != null)
                     {
                         para = new SqlParameter();
-                        para.ParameterName = "@" + field.Name;
+                        para.ParameterName = "@p" + cmd.Parameters.Count;
 
                         if (ctl is TextBox)
                             para.Value = ((TextBox)ctl).Text;
@@ -119,7 +122,7 @@ namespace ObteTec.WebParts.DBConnectWP
                             para.Value = ((DateTimeControl)ctl).SelectedDate;
 
                         cmd.Parameters.Add(para);
-                        sb.AppendFormat(",{0}={1}", field.Name, para.ParameterName);
+                        sb.AppendFormat(",[{0}]={1}", DBTools.QuoteName(field.Name), para.ParameterName);
                     }
                 }
             }
@@ -133,7 +136,7 @@ namespace ObteTec.WebParts.DBConnectWP
         {
             SqlCommand cmd = new SqlCommand();
             SqlParameter para = null;
-            string sql = String.Format("INSERT INTO {0} ([FIELDLIST]) VALUES ([VALUELIST])", DBObjectName, dc.Name, UniqueDataIdentifier);
+            string sql = String.Format("INSERT INTO [{0}] ([FIELDLIST]) VALUES ([VALUELIST])", DBTools.QuoteName(DBObjectName));
             StringBuilder sb = new StringBuilder();
             StringBuilder sb_value = new StringBuilder();
 
@@ -146,7 +149,7 @@ namespace ObteTec.WebParts.DBConnectWP
                     if (ctl != null)
                     {
                         para = new SqlParameter();
-                        para.ParameterName = "@" + field.Name;
+                        para.ParameterName = "@p" + cmd.Parameters.Count;
 
                         if (ctl is TextBox)
                             para.Value = ((TextBox)ctl).Text;
@@ -161,7 +164,7 @@ namespace ObteTec.WebParts.DBConnectWP
                             para.Value = ((DateTimeControl)ctl).SelectedDate;
                                                 
                         cmd.Parameters.Add(para);
-                        sb.AppendFormat(",{0}", field.Name);
+                        sb.AppendFormat(",[{0}]", DBTools.QuoteName(field.Name));
                         sb_value.AppendFormat(",{0}", para.ParameterName);
                     }
                 }
@@ -173,16 +176,25 @@ namespace ObteTec.WebParts.DBConnectWP
             return cmd;
         }
 
+        private string customerConnectionString = null;
+
         private string CustomerConnectionString
         {
             set
             {
-                ViewState["DLGCONNECTINFOSTRING"] = value;
+                customerConnectionString = value;
             }
 
             get
             {
-                return ViewState["DLGCONNECTINFOSTRING"] as string;
+                // Not kept in the view state, which the browser can read: a postback reads it again from the opener page.
+                if (customerConnectionString == null)
+                {
+                    Configuration cInfo = new Configuration(Guid.Empty, OpenerURL);
+                    if (cInfo.ReadConfigFromPage())
+                        customerConnectionString = cInfo.DBConnectString;
+                }
+                return customerConnectionString;
             }
         }
 
@@ -203,7 +215,7 @@ namespace ObteTec.WebParts.DBConnectWP
         {
             get
             {
-                return UniqueDataIdentifier.Equals("-1");
+                return "-1".Equals(UniqueDataIdentifier);
             }
         }
 
@@ -312,7 +324,7 @@ namespace ObteTec.WebParts.DBConnectWP
 
                 if (uniqueColumn != null && (DBObjectType.Equals("TABLE") || DBObjectType.Equals("VIEW")))
                 {
-                    cmd.CommandText = String.Format("SELECT * FROM [{0}] Where {1} = @id", DBObjectName, uniqueColumn.Name);
+                    cmd.CommandText = String.Format("SELECT * FROM [{0}] Where [{1}] = @id", DBTools.QuoteName(DBObjectName), DBTools.QuoteName(uniqueColumn.Name));
                     cmd.Parameters.AddWithValue("@id", (object)id ?? DBNull.Value);
                     cmd.CommandType = CommandType.Text;
                 }
@@ -327,6 +339,11 @@ namespace ObteTec.WebParts.DBConnectWP
                         dap.Fill(dt);
                     }
 
+                    // A procedure returns all its rows: only the one with the record's id is kept.
+                    if (DBObjectType.Equals("SP"))
+                        foreach (DataRow row in dt.Select())
+                            if (!Convert.ToString(row[uniqueColumn.Name]).Equals(id))
+                                dt.Rows.Remove(row);
                 }                
             }
             catch (Exception)
@@ -350,9 +367,9 @@ namespace ObteTec.WebParts.DBConnectWP
             {
                 conn.Open();
 
-                if (DBObjectType.Equals("TABLE"))
+                if (!String.IsNullOrEmpty(dbSource))
                 {
-                    string sql = String.Format("SELECT {0}, {1} FROM {2}", keyField, valueField, dbSource);                    
+                    string sql = String.Format("SELECT [{0}], [{1}] FROM [{2}]", DBTools.QuoteName(keyField), DBTools.QuoteName(valueField), DBTools.QuoteName(dbSource));
                     using (SqlDataAdapter dap = new SqlDataAdapter(sql, conn))
                     {
                         dt = new DataTable();
@@ -549,9 +566,9 @@ namespace ObteTec.WebParts.DBConnectWP
 
                 if (DBTypes.IsDecimal(column))
                 {
-                    Single number = 0;
+                    Decimal number = 0;
 
-                    if (Single.TryParse(currentValue, out number))
+                    if (Decimal.TryParse(currentValue, System.Globalization.NumberStyles.Float, null, out number))
                         ctlInput = new TextBox() { Text = number.ToString() };
                     else
                         ctlInput = new TextBox();

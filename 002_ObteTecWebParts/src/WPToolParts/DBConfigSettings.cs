@@ -182,7 +182,7 @@ namespace ObteTec.WebParts.WPToolParts
                         foreach (string temp in tempString)
                         {
                             if (temp.StartsWith("Password="))
-                                password = temp.Split(new char[] { '=' })[1];
+                                password = temp.Substring("Password=".Length);
                         }
                         strConnection = string.Format("Data Source={0};Initial Catalog={1};User ID={2};Password={3}", 
                             txtDBServer.Text, txtDataBase.Text, txtDBUser.Text, password);
@@ -411,7 +411,7 @@ namespace ObteTec.WebParts.WPToolParts
             SPFile key = SPContext.Current.Web.GetFile(System.Web.HttpContext.Current.Request.Url.ToString());
             SPLimitedWebPartManager limitedWebPartManager = key.GetLimitedWebPartManager(PersonalizationScope.Shared);
             ObteTecDBConnectWP myApplicationWebPart = limitedWebPartManager.WebParts[webpart.ID] as ObteTecDBConnectWP;
-            if (webpart != null)
+            if (myApplicationWebPart != null)
             {
                 webpart.CustomDataColumns = myApplicationWebPart.CustomDataColumns;
                 webpart.ShowCustomLinks = myApplicationWebPart.ShowCustomLinks;
