@@ -556,9 +556,9 @@ namespace ObteTec.WebParts.DBConnectWP
 
                 if (DBTypes.IsInteger(column))
                 {
-                    int number = 0;
+                    long number = 0;
 
-                    if (int.TryParse(currentValue, out number))
+                    if (long.TryParse(currentValue, out number))
                         ctlInput = new TextBox() { Text = number.ToString() };
                     else
                         ctlInput = new TextBox();
