@@ -29,8 +29,7 @@ class TdsSession(Stream stream, string mariaHost, int mariaPort)
     string database = "";
     /// <summary>SQL Server's SET FMTONLY ON: statements give their columns, no rows, and change nothing.</summary>
     bool formatOnly;
-    static readonly Regex LeadingOption = new(@"^\s*SET\s+(FMTONLY|NO_BROWSETABLE)\s+(ON|OFF)\s*;", RegexOptions.IgnoreCase);
-    static readonly Regex TrailingOption = new(@";?\s*SET\s+(FMTONLY|NO_BROWSETABLE)\s+(ON|OFF)\s*;?\s*$", RegexOptions.IgnoreCase);
+    static readonly Regex SessionOption = new(@"^\s*SET\s+(FMTONLY|NO_BROWSETABLE)\s+(ON|OFF)\s*;", RegexOptions.IgnoreCase);
 
     public async Task Run()
     {
@@ -157,15 +156,12 @@ class TdsSession(Stream stream, string mariaHost, int mariaPort)
         int start = SkipAllHeaders(d);
         string sql = Encoding.Unicode.GetString(d, start, d.Length - start);
         var t = new Tokens();
-        // MariaDB has no such session options: those before the statement apply to it, those after it to what follows.
-        var after = new List<Match>();
-        for (Match m; (m = LeadingOption.Match(sql)).Success; sql = sql[m.Length..]) SetOption(m);
-        for (Match m; sql.Trim().Length > 0 && (m = TrailingOption.Match(sql)).Success; sql = sql[..m.Index]) after.Insert(0, m);
+        // MariaDB has no such session options; SqlClient sends them before and after a procedure call, in batches of their own.
+        for (Match m; (m = SessionOption.Match(sql)).Success; sql = sql[m.Length..]) SetOption(m);
         if (sql.Trim().Length > 0)
             await Execute(t, sql, new List<MySqlParameter>(), false);
         else
             t.Done(0xFD, 0, 0);
-        after.ForEach(SetOption);
         Send(t);
     }
 
