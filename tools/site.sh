@@ -6,8 +6,8 @@ cd "$(dirname "$0")/.."
 root="$PWD/site"
 rm -rf "$root" && mkdir -p "$root/bin" "$root/_layouts"
 cp example/default.aspx example/web.config "$root/"
-cp 002_ObteTecWebParts/bin/Debug/net48/{ObteTec.WebParts,ObteTec.SharePoint.Core.Controls,Microsoft.SharePoint}.dll "$root/bin/"
-cp -r 002_ObteTecWebParts/Layouts/. stubs/SharePoint/_layouts/. "$root/_layouts/"
+cp ObteTec.WebParts/bin/Debug/net48/{ObteTec.WebParts,ObteTec.SharePoint.Core.Controls,Microsoft.SharePoint}.dll "$root/bin/"
+cp -r ObteTec.WebParts/Layouts/. stubs/SharePoint/_layouts/. "$root/_layouts/"
 pkill -f fastcgi-mono-server4 && while pgrep -f fastcgi-mono-server4 >/dev/null; do sleep 0.5; done || true
 [ -f /tmp/obtetec-nginx.pid ] && kill "$(cat /tmp/obtetec-nginx.pid)" 2>/dev/null || true
 nohup fastcgi-mono-server4 /applications=/:"$root" /socket=tcp:127.0.0.1:9000 > /tmp/obtetec-fastcgi.log 2>&1 &
