@@ -164,20 +164,20 @@ namespace ObteTec.SharePoint.Core.Controls
                 // text would both get the icon.
                 if (dataControlField.HeaderText == base.FilterFieldName)
                 {
-                    Image control = new Image();
-                    control.ImageUrl = "/_layouts/images/filter.gif";
-                    control.Style[HtmlTextWriterStyle.MarginLeft] = "2px";
+                    Image filterImage = new Image();
+                    filterImage.ImageUrl = "/_layouts/images/filter.gif";
+                    filterImage.Style[HtmlTextWriterStyle.MarginLeft] = "2px";
                     Literal headerLiteral = new Literal();
                     headerLiteral.Text = dataControlField.HeaderText;
                     PlaceHolder placeholder = new PlaceHolder();
-                    placeholder.Controls.Add((Control)headerLiteral); 
-                    placeholder.Controls.Add((Control)control);
+                    placeholder.Controls.Add(headerLiteral); 
+                    placeholder.Controls.Add(filterImage);
                     
                     // Clearing the cell drops the existing filter menu, leaving the header text
                     // followed by the filter image. Cells before the columns' own (grouping puts
                     // one there) are skipped.
                     e.Row.Cells[index + e.Row.Cells.Count - this.Columns.Count].Controls.Clear();
-                    e.Row.Cells[index + e.Row.Cells.Count - this.Columns.Count].Controls.Add((Control)placeholder);
+                    e.Row.Cells[index + e.Row.Cells.Count - this.Columns.Count].Controls.Add(placeholder);
                 }
             }
         }
@@ -221,34 +221,34 @@ namespace ObteTec.SharePoint.Core.Controls
             {
                 // FilterDataFields is positional, one entry per column, so "Title,,Created" leaves
                 // column 1 without a filter menu.
-                List<string> list = new List<string>((IEnumerable<string>) base.FilterDataFields.Split(new char[]{','}));
+                List<string> filterFields = new List<string>(base.FilterDataFields.Split(new char[]{','}));
                 if (base.AllowGrouping)
-                    list.Insert(0, string.Empty);
+                    filterFields.Insert(0, string.Empty);
                 // Header cells before the columns' own (grouping puts one there) belong to no column.
                 int leadingCells = this.HeaderRow.Cells.Count - this.Columns.Count;
 
                 for (int index = 0; index < this.HeaderRow.Cells.Count; ++index)
                 {
-                    DataControlFieldHeaderCell c = this.HeaderRow.Cells[index] as DataControlFieldHeaderCell;
+                    DataControlFieldHeaderCell headerCell = this.HeaderRow.Cells[index] as DataControlFieldHeaderCell;
 
-                    if (c != null && index >= leadingCells)
+                    if (headerCell != null && index >= leadingCells)
                     {
-                        Image imageContainer = (Image)null;
+                        Image sortImage = null;
                         // Ends holding the sort image if one is found; otherwise it holds the last
                         // Image in the cell, or null.
-                        foreach (Control control in c.Controls)
+                        foreach (Control control in headerCell.Controls)
                         {
-                            imageContainer = control as Image;
-                            if (imageContainer != null && imageContainer.ImageUrl == base.SortDirectionImageUrl)
+                            sortImage = control as Image;
+                            if (sortImage != null && sortImage.ImageUrl == base.SortDirectionImageUrl)
                                 break;
                         }
                         
                         // check if we have some location witch contains valid filtering place
-                        if (index < list.Count && list[index].Trim() != string.Empty)
+                        if (index < filterFields.Count && filterFields[index].Trim() != string.Empty)
                         {
-                            if (imageContainer != null)
-                                c.Controls.Remove((Control) imageContainer);
-                            foreach (Control control in c.Controls)
+                            if (sortImage != null)
+                                headerCell.Controls.Remove(sortImage);
+                            foreach (Control control in headerCell.Controls)
                             {
                                 if (control is Menu)
                                 {
@@ -260,7 +260,7 @@ namespace ObteTec.SharePoint.Core.Controls
                                     }
                                     else if (menu.RightImageUrl == base.SortDirectionImageUrl)
                                     {
-                                        menu.RightImageUrl = (string)null;
+                                        menu.RightImageUrl = null;
                                         menu.ImageTextSpacing = Unit.Empty;
                                     }
                                 }
@@ -268,17 +268,17 @@ namespace ObteTec.SharePoint.Core.Controls
                         }
                         else if (this.SortExpression.Equals(this.Columns[index - leadingCells].SortExpression, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            if (imageContainer == null)
+                            if (sortImage == null)
                             {
-                                imageContainer = new Image();
-                                imageContainer.ImageUrl = base.SortDirectionImageUrl;
-                                imageContainer.Style[HtmlTextWriterStyle.MarginLeft] = "2px";
-                                c.Controls.Add((Control)imageContainer);
+                                sortImage = new Image();
+                                sortImage.ImageUrl = base.SortDirectionImageUrl;
+                                sortImage.Style[HtmlTextWriterStyle.MarginLeft] = "2px";
+                                headerCell.Controls.Add(sortImage);
                             }
                         }
-                        else if (imageContainer != null)
+                        else if (sortImage != null)
                         {
-                            c.Controls.Remove((Control) imageContainer);
+                            headerCell.Controls.Remove(sortImage);
                         }
                     }
                 }
