@@ -551,7 +551,6 @@ namespace ObteTec.WebParts
             
             //Start with column creation - create columns for showing in grid and filtering if context menu
             String filterFields = String.Empty;
-            String dataFields = String.Empty;
             
             //Init grid with configured columns
             gvResult = InitResultGridColumns(gvResult, out filterFields);
@@ -704,24 +703,24 @@ namespace ObteTec.WebParts
     /// <returns>A menu field with linked text fields (content + token which is equal to the identifiing field like ID)</returns>
     private SPMenuField BuildGridMenu(DBConnectWP.CustomDataColumn column, String uniqueColumnName)
     {
-      SPMenuField checkPanelLinkColumn = new SPMenuField();
-      checkPanelLinkColumn.MenuTemplateId = RESULTGRIDMENUTEMPLATEID;
-      checkPanelLinkColumn.HeaderText = string.IsNullOrEmpty(column.DisplayName) ? column.Name : column.DisplayName;
+      SPMenuField menuField = new SPMenuField();
+      menuField.MenuTemplateId = RESULTGRIDMENUTEMPLATEID;
+      menuField.HeaderText = string.IsNullOrEmpty(column.DisplayName) ? column.Name : column.DisplayName;
       if (column.IsLookupColumn)
       {
-        checkPanelLinkColumn.TextFields = column.Lookup.DisplayField;
-        checkPanelLinkColumn.SortExpression = column.Lookup.DisplayField;
+        menuField.TextFields = column.Lookup.DisplayField;
+        menuField.SortExpression = column.Lookup.DisplayField;
       }
       else
       {
-        checkPanelLinkColumn.TextFields = column.Name;           
-        checkPanelLinkColumn.SortExpression = column.Name;
+        menuField.TextFields = column.Name;           
+        menuField.SortExpression = column.Name;
       }          
 
       if (!String.IsNullOrEmpty(uniqueColumnName))
-        checkPanelLinkColumn.TokenNameAndValueFields = "TOKEN1=" + uniqueColumnName;
+        menuField.TokenNameAndValueFields = "TOKEN1=" + uniqueColumnName;
 
-      return checkPanelLinkColumn;
+      return menuField;
     }
 
     private void HandleException(Exception ex)
@@ -784,30 +783,30 @@ namespace ObteTec.WebParts
     /// </summary>
     private void CreateMenuItems()
     {
-      MenuTemplate checkMenu = new MenuTemplate();
-      checkMenu.ID = RESULTGRIDMENUTEMPLATEID;
+      MenuTemplate gridMenu = new MenuTemplate();
+      gridMenu.ID = RESULTGRIDMENUTEMPLATEID;
 
-      MenuItemTemplate checkReadReadyOnly = new MenuItemTemplate(WPStrings.GRDMNU_ReadOnly, "/_layouts/images/MelraNia/grdmnu_read.png");
-      checkReadReadyOnly.ClientOnClickScript = "OpenEntryReadyOnlyMode('" + this.UniqueID + "', '%TOKEN1%')";
-      checkMenu.Controls.Add(checkReadReadyOnly);
-      checkReadReadyOnly.Visible = ShowReadOnlyLink;      
+      MenuItemTemplate readOnlyItem = new MenuItemTemplate(WPStrings.GRDMNU_ReadOnly, "/_layouts/images/MelraNia/grdmnu_read.png");
+      readOnlyItem.ClientOnClickScript = "OpenEntryReadyOnlyMode('" + this.UniqueID + "', '%TOKEN1%')";
+      gridMenu.Controls.Add(readOnlyItem);
+      readOnlyItem.Visible = ShowReadOnlyLink;      
 
-      MenuItemTemplate checkItemMenu = new MenuItemTemplate(WPStrings.GRDMNU_EditItem, "/_layouts/images/MelraNia/grdmnu_edit.png");
-      checkItemMenu.ClientOnClickScript = "OpenEntryEditMode('"+ this.UniqueID +"', '%TOKEN1%')";
-      checkMenu.Controls.Add(checkItemMenu);
-      checkItemMenu.Visible = ShowEditLink;
+      MenuItemTemplate editItem = new MenuItemTemplate(WPStrings.GRDMNU_EditItem, "/_layouts/images/MelraNia/grdmnu_edit.png");
+      editItem.ClientOnClickScript = "OpenEntryEditMode('"+ this.UniqueID +"', '%TOKEN1%')";
+      gridMenu.Controls.Add(editItem);
+      editItem.Visible = ShowEditLink;
 
-      MenuItemTemplate checkNewItem = new MenuItemTemplate(WPStrings.GRDMNU_NewItem, "/_layouts/images/MelraNia/grdmnu_new.png");
-      checkMenu.Controls.Add(checkNewItem);
-      checkNewItem.ClientOnClickScript = "CreateEntry('" + this.UniqueID + "', '%TOKEN1%')";
-      checkNewItem.Visible = ShowNewLink;
+      MenuItemTemplate newItem = new MenuItemTemplate(WPStrings.GRDMNU_NewItem, "/_layouts/images/MelraNia/grdmnu_new.png");
+      gridMenu.Controls.Add(newItem);
+      newItem.ClientOnClickScript = "CreateEntry('" + this.UniqueID + "', '%TOKEN1%')";
+      newItem.Visible = ShowNewLink;
 
-      MenuItemTemplate checkDeleteItem = new MenuItemTemplate(WPStrings.GRDMNU_DeleteItem, "/_layouts/images/MelraNia/grdmnu_delete.png");
-      checkMenu.Controls.Add(checkDeleteItem);
-      checkDeleteItem.ClientOnClickScript = "DeleteEntry('" + this.UniqueID + "', '%TOKEN1%')";
-      checkDeleteItem.Visible = ShowDeleteLink;
+      MenuItemTemplate deleteItem = new MenuItemTemplate(WPStrings.GRDMNU_DeleteItem, "/_layouts/images/MelraNia/grdmnu_delete.png");
+      gridMenu.Controls.Add(deleteItem);
+      deleteItem.ClientOnClickScript = "DeleteEntry('" + this.UniqueID + "', '%TOKEN1%')";
+      deleteItem.Visible = ShowDeleteLink;
       
-      pnlContainer.Controls.Add(checkMenu);
+      pnlContainer.Controls.Add(gridMenu);
     }
 
     /// <summary>
@@ -823,7 +822,7 @@ namespace ObteTec.WebParts
       
       if (!String.IsNullOrEmpty(eventArgument) && eventArgument.StartsWith("DELETE:") && ShowDeleteLink)
       {        
-        selectedMenuValue = eventArgument.Split(':')[1].ToString();
+        selectedMenuValue = eventArgument.Split(':')[1];
         DeleteEntry(selectedMenuValue); //Delete action can be tracked internally - because not showing any dialog
         gvResult.DataBind(); //The grid was bound before the delete; show the rows as they are now
       }
@@ -845,20 +844,18 @@ namespace ObteTec.WebParts
         cmd.Parameters.AddWithValue("@uniqueValue", (object)selectedMenuValue ?? DBNull.Value);
        
         SqlConnection con = new SqlConnection(ConnectString);
-        int iRecordsAffected = 0;
         try
         {
           con.Open();
           cmd.Connection = con;
         
-          //Number of deleted records
-          iRecordsAffected = cmd.ExecuteNonQuery();
+          cmd.ExecuteNonQuery();
         }
         catch (Exception ex)
         {
           //Show exception if delete was done by "F5"-Refresh
           this.Page.ClientScript.RegisterStartupScript(this.GetType(), "ErrorMessage",
-            "alert(" + Tools.EscapeJSMssages(String.Format("Cannot delete entry. Please consider the following message:\n{0}", ex.Message)) + ");", true);
+            "alert(" + Tools.EscapeJSMessages(String.Format("Cannot delete entry. Please consider the following message:\n{0}", ex.Message)) + ");", true);
         }
         finally
         {

@@ -89,7 +89,7 @@ namespace ObteTec.WebParts.DBConnectWP
                         }
                     }
                 }
-                return (this.dbwp);
+                return this.dbwp;
             }
         }
 

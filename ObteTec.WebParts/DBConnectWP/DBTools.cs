@@ -38,8 +38,7 @@ namespace ObteTec.WebParts.DBConnectWP
             }
             // Substring(1) drops the leading comma of the first column; if no column is visible or
             // unique, the list is empty and Substring(1) throws.
-            string sqlString = sb.ToString().Replace("[SELECTFIELDLIST]", sbSelectColumns.ToString().Substring(1));
-            return sqlString;
+            return sb.ToString().Replace("[SELECTFIELDLIST]", sbSelectColumns.ToString().Substring(1));
         }
 
         public static string QuoteName(string name)

@@ -231,10 +231,10 @@ namespace ObteTec.WebParts.WPToolParts
             dbUpdatePanel.ContentTemplateContainer.Controls.Add(dbTable);
             this.Controls.Add(dbUpdatePanel);
 
-            HtmlGenericControl linkMSDN = new HtmlGenericControl("a") { InnerText = "Configure Columns and Details" };
-            linkMSDN.Attributes.Add("href", "javascript;");
-            linkMSDN.Attributes.Add("onClick", OpenPopUpCommand("Please define the columns sorting and groups for the view", "/_layouts/ObteTecDBConnectWP/DBViewConfiguration.aspx"));
-            this.Controls.Add(linkMSDN);
+            HtmlGenericControl linkColumnConfiguration = new HtmlGenericControl("a") { InnerText = "Configure Columns and Details" };
+            linkColumnConfiguration.Attributes.Add("href", "javascript;");
+            linkColumnConfiguration.Attributes.Add("onClick", OpenPopUpCommand("Please define the columns sorting and groups for the view", "/_layouts/ObteTecDBConnectWP/DBViewConfiguration.aspx"));
+            this.Controls.Add(linkColumnConfiguration);
 
             base.CreateChildControls();
         }
@@ -385,8 +385,8 @@ namespace ObteTec.WebParts.WPToolParts
         /// </summary>
         private void SaveChanges(string webpartID)
         {
-            SPFile key = SPContext.Current.Web.GetFile(System.Web.HttpContext.Current.Request.Url.ToString());
-            SPLimitedWebPartManager limitedWebPartManager = key.GetLimitedWebPartManager(PersonalizationScope.Shared);
+            SPFile pageFile = SPContext.Current.Web.GetFile(System.Web.HttpContext.Current.Request.Url.ToString());
+            SPLimitedWebPartManager limitedWebPartManager = pageFile.GetLimitedWebPartManager(PersonalizationScope.Shared);
             System.Web.UI.WebControls.WebParts.WebPart myApplicationWebPart = limitedWebPartManager.WebParts[webpartID];
             if (myApplicationWebPart != null)
             {
@@ -408,8 +408,8 @@ namespace ObteTec.WebParts.WPToolParts
         /// </summary>
         private void RefreshDialogInfo(ObteTecDBConnectWP webpart)
         {
-            SPFile key = SPContext.Current.Web.GetFile(System.Web.HttpContext.Current.Request.Url.ToString());
-            SPLimitedWebPartManager limitedWebPartManager = key.GetLimitedWebPartManager(PersonalizationScope.Shared);
+            SPFile pageFile = SPContext.Current.Web.GetFile(System.Web.HttpContext.Current.Request.Url.ToString());
+            SPLimitedWebPartManager limitedWebPartManager = pageFile.GetLimitedWebPartManager(PersonalizationScope.Shared);
             ObteTecDBConnectWP myApplicationWebPart = limitedWebPartManager.WebParts[webpart.ID] as ObteTecDBConnectWP;
             if (myApplicationWebPart != null)
             {
@@ -455,9 +455,8 @@ namespace ObteTec.WebParts.WPToolParts
         /// </summary>
         private string OpenPopUpCommand(string title, string url)
         {
-            string command = string.Format("javascript:SP.UI.ModalDialog.showModalDialog({{ url: \"{0}\", width: 800, height: 600, title: \"{1}\" }}); return false;",
+            return string.Format("javascript:SP.UI.ModalDialog.showModalDialog({{ url: \"{0}\", width: 800, height: 600, title: \"{1}\" }}); return false;",
                 url, title);
-            return command;
         }
     }
 }
