@@ -8,15 +8,14 @@ namespace ObteTec.WebParts
 {
     public class Tools
     {
-        public static void Show(string message, bool closeModelDialog)
+        public static void Show(string message, bool closeModalDialog)
         {   
-            String escapedmessage = EscapeJSMssages(message);
             string sScript = String.Empty;
 
-            if (closeModelDialog)
-                sScript = "<script type=\"text/javascript\">alert(" + EscapeJSMssages(message) + ");window.frameElement.commitPopup();</script>";
+            if (closeModalDialog)
+                sScript = "<script type=\"text/javascript\">alert(" + EscapeJSMessages(message) + ");window.frameElement.commitPopup();</script>";
             else
-                sScript = "<script type=\"text/javascript\">alert(" + EscapeJSMssages(message) + ");</script>";
+                sScript = "<script type=\"text/javascript\">alert(" + EscapeJSMessages(message) + ");</script>";
 
             //get the instance of the current Page object
             Page page = HttpContext.Current.CurrentHandler as Page;
@@ -27,7 +26,7 @@ namespace ObteTec.WebParts
             }
         }
 
-        public static String EscapeJSMssages(String message)
+        public static String EscapeJSMessages(String message)
         {
             StringBuilder sb = new StringBuilder();
             sb.Append("\"");

@@ -62,9 +62,9 @@ public class RulesTests
     }
 
     [Fact]
-    public void EscapeJSMssagesQuotesAndEscapes()
+    public void EscapeJSMessagesQuotesAndEscapes()
     {
-        Assert.Equal("\"a\\\"b\\\\c\\nd\\te\\u00E9\\u0001\"", Tools.EscapeJSMssages("a\"b\\c\nd\te\u00e9\u0001"));
+        Assert.Equal("\"a\\\"b\\\\c\\nd\\te\\u00E9\\u0001\"", Tools.EscapeJSMessages("a\"b\\c\nd\te\u00e9\u0001"));
     }
 
     [Fact]

@@ -85,16 +85,16 @@ namespace ObteTec.WebParts.DBConnectWP
             }
             else
             {
-                InitColumnFromTabelView(dbObjectName, dbObjectType);
+                InitColumnFromTableView(dbObjectName, dbObjectType);
             }
         }
 
         /// <summary>
-        /// Inits the column from tabel view.
+        /// Inits the column from table view.
         /// </summary>
         /// <param name="dbObjectName">Name of the data object.</param>
         /// <param name="dbObjectType">Type of the data object.</param>
-        protected void InitColumnFromTabelView(string dbObjectName, string dbObjectType)
+        protected void InitColumnFromTableView(string dbObjectName, string dbObjectType)
         {
             // Open is called before the try block, so a failed connection throws out of this
             // method instead of being caught below.
@@ -285,7 +285,7 @@ namespace ObteTec.WebParts.DBConnectWP
 
             // A missing or non-numeric hidden ID leaves selectedID at 0, which matches no column
             // and makes SaveRow skip the update.
-            int.TryParse(uniqueID.Value.ToString(), out selectedID);
+            int.TryParse(uniqueID.Value, out selectedID);
 
             if (e.CommandName == "EditRow")
             {
@@ -351,12 +351,12 @@ namespace ObteTec.WebParts.DBConnectWP
                 {
                     if (selectedID > 0)
                     {
-                        int iPostion = 0;
+                        int iPosition = 0;
                         var dataColumn = dataColumns.Where(item2 => item2.UniqueID == selectedID).FirstOrDefault();
                         if (dataColumn != null)
                         {
                             // A position that is not a number is stored as 0.
-                            int.TryParse(txtPosition.Text, out iPostion);
+                            int.TryParse(txtPosition.Text, out iPosition);
                             dataColumn.DisplayName = txtDisplayName.Text;
                             dataColumn.IsDialogVisible = chkIsDialogVisible.Checked;
                             dataColumn.IsGroupable = chkIsGroupable.Checked;
@@ -364,7 +364,7 @@ namespace ObteTec.WebParts.DBConnectWP
                             // "sortable" setting and the stored filter flag are the same value.
                             dataColumn.IsFilterable = chkIsSortable.Checked;
                             dataColumn.IsVisible = chkIsVisible.Checked;
-                            dataColumn.Position = iPostion;
+                            dataColumn.Position = iPosition;
                             dataColumn.Tooltip = txtTooltip.Text;
                             dataColumn.ErrorMessage = txtErrorMessage.Text;
                             dataColumn.RegularExpression = txtRegularExpression.Text;

@@ -69,14 +69,13 @@ namespace ObteTec.WebParts.DBConnectWP
                 cmd = UpdateData(ctl, uniqueColumn);
 
             SqlConnection conn = new SqlConnection(CustomerConnectionString);
-            int records = 0;
 
             try
             {
                 conn.Open();
                 cmd.Connection = conn;
 
-                records = cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
             }
             catch (Exception ex)
             {
@@ -406,16 +405,16 @@ namespace ObteTec.WebParts.DBConnectWP
 
         private void RenderControls()
         {
-            DataTable dataView = ReadData(UniqueDataIdentifier);
+            DataTable dataTable = ReadData(UniqueDataIdentifier);
             DataRow dataRow = null;
 
-            if (dataView != null && dataView.Rows.Count > 0 || IsNewMode)
+            if (dataTable != null && dataTable.Rows.Count > 0 || IsNewMode)
             {
-                if (dataView != null && dataView.Rows.Count > 0)
-                    dataRow = dataView.Rows[0];
+                if (dataTable != null && dataTable.Rows.Count > 0)
+                    dataRow = dataTable.Rows[0];
 
                 RequiredFieldValidator reqValidator = null;
-                RegularExpressionValidator regexValidatior = null;
+                RegularExpressionValidator regexValidator = null;
                 
                 Control ctlInput = null;
                 HtmlTable tbl = new HtmlTable();                
@@ -433,7 +432,7 @@ namespace ObteTec.WebParts.DBConnectWP
                 foreach (CustomDataColumn field in CustomDataColumns)
                 {
                     reqValidator = null;
-                    regexValidatior = null;
+                    regexValidator = null;
 
                     if (field.IsDialogVisible)
                     {
@@ -452,12 +451,12 @@ namespace ObteTec.WebParts.DBConnectWP
 
                             if (!String.IsNullOrEmpty(field.RegularExpression) && !(ctlInput is CheckBox) && !(ctlInput is DateTimeControl))
                             {
-                                regexValidatior = new RegularExpressionValidator();
-                                regexValidatior.EnableClientScript = true;
-                                regexValidatior.ValidationExpression = field.RegularExpression;
-                                regexValidatior.ErrorMessage = field.ErrorMessage;
-                                regexValidatior.Display = ValidatorDisplay.Dynamic;
-                                regexValidatior.ControlToValidate = ctlInput.ID;
+                                regexValidator = new RegularExpressionValidator();
+                                regexValidator.EnableClientScript = true;
+                                regexValidator.ValidationExpression = field.RegularExpression;
+                                regexValidator.ErrorMessage = field.ErrorMessage;
+                                regexValidator.Display = ValidatorDisplay.Dynamic;
+                                regexValidator.ControlToValidate = ctlInput.ID;
                             }
 
                             if (field.IsRequired && ctlInput is DateTimeControl)
@@ -480,7 +479,7 @@ namespace ObteTec.WebParts.DBConnectWP
                                 tbl.Rows.Add(row);
                             }
 
-                            if (regexValidatior != null)
+                            if (regexValidator != null)
                             {
                                 cell = new HtmlTableCell();
                                 row = new HtmlTableRow();
@@ -488,7 +487,7 @@ namespace ObteTec.WebParts.DBConnectWP
 
                                 cell.ColSpan = 2;
                                 cell.Attributes.Add("class", "errorMessage");
-                                cell.Controls.Add(regexValidatior);
+                                cell.Controls.Add(regexValidator);
                                 tbl.Rows.Add(row);
                             }
                         }
