@@ -8,7 +8,7 @@ using Xunit;
 
 public class SiteTests
 {
-    /// <summary>J11 as a user runs it: connection, then object type and object, through the tool pane.</summary>
+    /// <summary>The tool part as a user runs it: connection, then object type and object, through the tool pane.</summary>
     public static Browser ConfigureSource(string type, string objectName)
     {
         var b = new Browser().Get("/");
@@ -25,7 +25,7 @@ public class SiteTests
 
     public const string DialogPage = "/_layouts/ObteTecDBConnectWP/DBViewConfiguration.aspx?IsDlg=1";
 
-    /// <summary>J12: edits one column's row in the column dialog (Edit, change, Save); a lookup is chosen first.</summary>
+    /// <summary>Edits one column's row in the column dialog (Edit, change, Save); a lookup is chosen first.</summary>
     public static void EditColumn(Browser d, string column, Dictionary<string, string> values, string lookupTable = null)
     {
         string row = Regex.Match(d.Html, ">" + column + "<input[^>]*name=\"([^\"]*)\\$hdfUniqueID\"").Groups[1].Value;
@@ -73,7 +73,7 @@ public class SiteTests
         Assert.Contains("alert(\"Configuration saved\");window.frameElement.commitPopup();", d.Html);
         Assert.DoesNotContain("Password=", ViewState(d));
         var page = new Browser().Get("/").Html;
-        // J1: visible columns in Position order under their display names, the lookup showing the joined text.
+        // Visible columns in Position order under their display names, the lookup showing the joined text.
         Assert.Matches(">Product</a></th><th[^>]*><a[^>]*>Category</a></th><th[^>]*><a[^>]*>Price</a></th>\\s*</tr><tr>\\s*<td>Hammer</td><td>Tools</td><td>9.90</td>", page);
 
         // A procedure's columns are read without running it; OK saves even when they cannot be read.
